@@ -130,17 +130,17 @@ namespace MonsterMayhemStandalone
             if (extras.TryGetValue(n, out known)) return known;
             known = new List<CharacterDrop.Drop>();
             extras[n] = known;
-            string sibling = null;
+            string counterpart = null;
             foreach (string p in (lootBases.Value ?? "").Split(','))
             {
                 int eq = p.IndexOf('=');
                 // The first matching entry wins. Entries without '=' or with an empty key are
                 // skipped.
-                if (eq > 0 && p.Substring(0, eq).Trim().Equals(n, StringComparison.OrdinalIgnoreCase)) { sibling = p.Substring(eq + 1).Trim(); break; }
+                if (eq > 0 && p.Substring(0, eq).Trim().Equals(n, StringComparison.OrdinalIgnoreCase)) { counterpart = p.Substring(eq + 1).Trim(); break; }
             }
             // When no entry matches, the suffix is stripped, so "Wolf_bal" maps to "Wolf".
-            if (sibling == null && n.EndsWith("_bal", StringComparison.OrdinalIgnoreCase)) sibling = n.Substring(0, n.Length - 4);
-            GameObject vp = sibling != null && ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(sibling) : null;
+            if (counterpart == null && n.EndsWith("_bal", StringComparison.OrdinalIgnoreCase)) counterpart = n.Substring(0, n.Length - 4);
+            GameObject vp = counterpart != null && ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(counterpart) : null;
             CharacterDrop vcd = vp != null ? vp.GetComponent<CharacterDrop>() : null;
             // If the scene is not ready or the counterpart has no drops, an empty list is cached
             // for this name.
@@ -150,7 +150,7 @@ namespace MonsterMayhemStandalone
             if (cd.m_drops != null) foreach (CharacterDrop.Drop d in cd.m_drops) if (d != null && d.m_prefab != null) have.Add(d.m_prefab.name);
             foreach (CharacterDrop.Drop d in vcd.m_drops)
                 if (d != null && d.m_prefab != null && !have.Contains(d.m_prefab.name)) known.Add(d);
-            if (known.Count > 0) Log.LogInfo("Extra loot for " + n + " (from " + sibling + "): " + string.Join(", ", known.Select(x => x.m_prefab.name).ToArray()));
+            if (known.Count > 0) Log.LogInfo("Extra loot for " + n + " (from " + counterpart + "): " + string.Join(", ", known.Select(x => x.m_prefab.name).ToArray()));
             return known;
         }
 
