@@ -45,16 +45,16 @@ namespace MonsterMayhemStandalone
             lootOn = Config.Bind("2 - Loot", "Enabled", true, "Give Balrond creatures the drops of their vanilla counterpart that they lack, and biome materials if they drop nothing. / Botín complementario y de respaldo.");
             lootSuffix = Config.Bind("2 - Loot", "OnlyNamesEndingWith", "_bal", "Only creatures whose prefab name ends with this. Empty = any creature. / Solo criaturas cuyo nombre termina así.");
             lootBases = Config.Bind("2 - Loot", "VanillaCounterpart", "Hog_bal=Boar, BattleHog_bal=Boar, BoarUndead_bal=Boar, Stag_bal=Deer, StagGhost_bal=Deer, NeckBrute_bal=Neck, GreydwarfMoss_bal=Greydwarf, GreydwarfCrusher_bal=Greydwarf_Elite, PolarBear_bal=Bjorn, Frostbjorn_bal=Bjorn, FrostbjornBrown_bal=Bjorn, LeechPrimal_bal=Leech, WolfUndead_bal=Wolf, GiantCrow_bal=Crow, TrollOutcast_bal=Troll, TrollBrute_bal=Troll, TrollDraugr_bal=Troll, TrollUndead_bal=Troll", "BalrondCreature=VanillaCreature, ... Creatures not listed use their name without _bal. / Criatura de Balrond = criatura normal.");
-            string bl = "Item:min-max:chance, ... (chance 0-1). Used only when a creature drops nothing. / Solo si la criatura no suelta nada.";
-            biomeLoot[Heightmap.Biome.Meadows] = Config.Bind("3 - Biome fallback loot", "Meadows", "LeatherScraps:1-2:1, Feathers:1-2:0.5", bl);
-            biomeLoot[Heightmap.Biome.BlackForest] = Config.Bind("3 - Biome fallback loot", "BlackForest", "Resin:1-3:0.8, BoneFragments:1-2:0.6, LeatherScraps:1-2:0.5", bl);
-            biomeLoot[Heightmap.Biome.Swamp] = Config.Bind("3 - Biome fallback loot", "Swamp", "Guck:1-2:0.6, Bloodbag:1-1:0.5, BoneFragments:1-2:0.6, Entrails:1-2:0.6", bl);
-            biomeLoot[Heightmap.Biome.Mountain] = Config.Bind("3 - Biome fallback loot", "Mountain", "Obsidian:1-2:0.6, Feathers:1-2:0.6, LeatherScraps:1-2:0.5", bl);
-            biomeLoot[Heightmap.Biome.Plains] = Config.Bind("3 - Biome fallback loot", "Plains", "Needle:1-3:0.7, LeatherScraps:1-2:0.6, BoneFragments:1-2:0.4", bl);
-            biomeLoot[Heightmap.Biome.Mistlands] = Config.Bind("3 - Biome fallback loot", "Mistlands", "Softtissue:1-2:0.6, Carapace:1-1:0.4, BoneFragments:1-2:0.5", bl);
-            biomeLoot[Heightmap.Biome.AshLands] = Config.Bind("3 - Biome fallback loot", "Ashlands", "CharredBone:1-2:0.7, Coal:1-3:0.6", bl);
-            biomeLoot[Heightmap.Biome.DeepNorth] = Config.Bind("3 - Biome fallback loot", "DeepNorth", "BoneFragments:1-3:0.7, LeatherScraps:1-2:0.6", bl);
-            biomeLoot[Heightmap.Biome.Ocean] = Config.Bind("3 - Biome fallback loot", "Ocean", "Chitin:1-2:0.6, BoneFragments:1-2:0.4", bl);
+            string biomeLootDescription = "Item:min-max:chance, ... (chance 0-1). Used only when a creature drops nothing. / Solo si la criatura no suelta nada.";
+            biomeLoot[Heightmap.Biome.Meadows] = Config.Bind("3 - Biome fallback loot", "Meadows", "LeatherScraps:1-2:1, Feathers:1-2:0.5", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.BlackForest] = Config.Bind("3 - Biome fallback loot", "BlackForest", "Resin:1-3:0.8, BoneFragments:1-2:0.6, LeatherScraps:1-2:0.5", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.Swamp] = Config.Bind("3 - Biome fallback loot", "Swamp", "Guck:1-2:0.6, Bloodbag:1-1:0.5, BoneFragments:1-2:0.6, Entrails:1-2:0.6", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.Mountain] = Config.Bind("3 - Biome fallback loot", "Mountain", "Obsidian:1-2:0.6, Feathers:1-2:0.6, LeatherScraps:1-2:0.5", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.Plains] = Config.Bind("3 - Biome fallback loot", "Plains", "Needle:1-3:0.7, LeatherScraps:1-2:0.6, BoneFragments:1-2:0.4", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.Mistlands] = Config.Bind("3 - Biome fallback loot", "Mistlands", "Softtissue:1-2:0.6, Carapace:1-1:0.4, BoneFragments:1-2:0.5", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.AshLands] = Config.Bind("3 - Biome fallback loot", "Ashlands", "CharredBone:1-2:0.7, Coal:1-3:0.6", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.DeepNorth] = Config.Bind("3 - Biome fallback loot", "DeepNorth", "BoneFragments:1-3:0.7, LeatherScraps:1-2:0.6", biomeLootDescription);
+            biomeLoot[Heightmap.Biome.Ocean] = Config.Bind("3 - Biome fallback loot", "Ocean", "Chitin:1-2:0.6, BoneFragments:1-2:0.4", biomeLootDescription);
 
             new Harmony(GUID).PatchAll(typeof(Patches));
         }
