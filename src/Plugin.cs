@@ -67,6 +67,8 @@ namespace MonsterMayhemStandalone
             // The holder is inactive, so clones parented to it stay dormant and never spawn in the
             // world. DontDestroyOnLoad keeps the clones alive for later scene loads.
             if (holder == null) { holder = new GameObject("MonsterMayhemStandalone_prefabs"); DontDestroyOnLoad(holder); holder.SetActive(false); }
+            // The count only includes nests added on this call, not ones that already
+            // existed.
             int ok = 0;
             foreach (object[] sp in Spawners)
             {
@@ -89,8 +91,6 @@ namespace MonsterMayhemStandalone
                     if (area != null && area.m_prefabs != null) area.m_prefabs.Clear();
                     DropOnDestroyed d = pref.GetComponent<DropOnDestroyed>();
                     if (d != null && d.m_dropWhenDestroyed != null && d.m_dropWhenDestroyed.m_drops != null) d.m_dropWhenDestroyed.m_drops.Clear();
-                    // The count only includes nests added on this call, not ones that already
-                    // existed.
                     Tint(pref, (Color)sp[2]);
                     made[name] = pref;
                 }
