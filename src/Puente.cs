@@ -7,8 +7,8 @@ namespace MonsterMayhemStandalone
     public class Puente : BaseUnityPlugin
     {
         /// <summary>
-        /// Nothing runs here; registering the overhaul's GUID is what satisfies mods that depend on
-        /// it.
+        /// Only a log line runs here; registering the overhaul's GUID is what satisfies mods that
+        /// depend on it.
         /// </summary>
         void Awake()
         {
